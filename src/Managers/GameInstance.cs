@@ -455,6 +455,7 @@ public class GameInstance : MonoBehaviour
 
     bool KillProcess(String processName)
     {
+        if (String.IsNullOrEmpty(processName)) return true;     // an app that failed to start has no name
         Process[] processes = Process.GetProcessesByName(processName);
         foreach (Process proc in processes)
         {

@@ -1,0 +1,27 @@
+using System.IO;
+using System.Net.Sockets;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SettingsTests
+{
+    [Fact]
+    public void FirstStartWritesTheDefaultsAndALaterStartListensOnTheWrittenPort()
+    {
+        File.Delete(Kiosk.SettingsPath);
+        Kiosk.Start();
+        JObject written = JObject.Parse(File.ReadAllText(Kiosk.SettingsPath));
+        Engine.Quit();
+        Assert.Equal("127.0.0.1", (string)written["Host"]);
+        Assert.Equal(25001, (int)written["Port"]);
+        Assert.Equal(60, (int)written["Timer"]);
+
+        using (Kiosk kiosk = new Kiosk(timer: 7))
+        {
+            Kiosk.Until(() => GameInstance.instance.currentSettings.Timer == 7);
+            Assert.Equal(kiosk.Port, GameInstance.instance.currentSettings.Port);
+            new Robot(kiosk.Port, "R").client.Close();
+        }
+    }
+}
