@@ -1,11 +1,15 @@
 // Test helpers: the kiosk started as the host starts it, with its own settings, and the two robots played over loopback
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -14,29 +18,52 @@ using Xunit;
 public sealed class Kiosk : IDisposable
 {
     public static readonly string SettingsPath = Path.Combine(Application.dataPath, "..", "Settings.json");
-    public readonly int Port = FreePort();
+    public readonly int Port = FreePort(), ApiPort = FreePort();
+    public ScoresServer scores;
     public Robot first, second;
 
-    public Kiosk(int timer = 60, bool start = true)
+    // Settings for the robots on a free port and the scores stand-in, hosted here with players 1 to 12 (unless down)
+    public Kiosk(int timer = 60, bool apiDown = false)
     {
-        File.WriteAllText(SettingsPath, JsonConvert.SerializeObject(new { Host = "127.0.0.1", Port, Timer = timer }));
-        if (start)
-        {
-            Start();
-        }
+        File.WriteAllText(SettingsPath, JsonConvert.SerializeObject(new { Host = "127.0.0.1", Port, Timer = timer, ApiUrl = "http://127.0.0.1:" + ApiPort }));
+        string accounts = Path.Combine(AppContext.BaseDirectory, "accounts.csv");
+        File.WriteAllLines(accounts, new[] { "email,password,name,UserID" }.Concat(Enumerable.Range(1, 12).Select(i => $"p{i}@kiosk.test,pass{i},Player {i},id{i}")));
+        scores = apiDown ? null : new ScoresServer(ApiPort, accounts);
     }
 
     public static void Start()
     {
-        Engine.Builder = index => new GameObject("GameInstance").AddComponent<GameInstance>();
+        Engine.Builder = Scenes.Build;
         Engine.Load(0);
     }
 
     public void Dispose()
     {
         Engine.Quit();
+        scores?.Dispose();
         first?.client.Close();
         second?.client.Close();
+    }
+
+    // Both robots linked, the second one the goalkeeper
+    public void Link()
+    {
+        first = new Robot(Port, "R");
+        second = new Robot(Port, "G");
+        Until(() => GameInstance.instance.isClientOneThere && GameInstance.instance.isClientTwoThere);
+    }
+
+    public static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
+
+    public static string Text(string name) => Find<TextMeshProUGUI>(name).text;
+
+    // A score recorded at the stand-in as the kiosk submits it
+    public void Submit(int player, int score)
+    {
+        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, $"http://127.0.0.1:{ApiPort}/submit-score");
+        request.Headers.Add("Authorization", "Bearer id" + player);
+        request.Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["ActivationId"] = "2", ["score"] = score.ToString() });
+        Assert.True(new HttpClient().Send(request).IsSuccessStatusCode);
     }
 
     public static int FreePort()
@@ -74,7 +101,7 @@ public sealed class Robot
         {
             try
             {
-                client = new TcpClient("127.0.0.1", port);
+                client ??= new TcpClient("127.0.0.1", port);
             }
             catch (SocketException)
             {

@@ -10,15 +10,17 @@ public class SettingsTests
     public void FirstStartWritesTheDefaultsAndALaterStartListensOnTheWrittenPort()
     {
         File.Delete(Kiosk.SettingsPath);
-        Kiosk.Start();
+        Kiosk.Start();      // no frame: nothing reaches the default scores address
         JObject written = JObject.Parse(File.ReadAllText(Kiosk.SettingsPath));
         Engine.Quit();
         Assert.Equal("127.0.0.1", (string)written["Host"]);
         Assert.Equal(25001, (int)written["Port"]);
         Assert.Equal(60, (int)written["Timer"]);
+        Assert.Equal("https://admin.scores.example/system-admin/api/public", (string)written["ApiUrl"]);
 
         using (Kiosk kiosk = new Kiosk(timer: 7))
         {
+            Kiosk.Start();
             Kiosk.Until(() => GameInstance.instance.currentSettings.Timer == 7);
             Assert.Equal(kiosk.Port, GameInstance.instance.currentSettings.Port);
             new Robot(kiosk.Port, "R").client.Close();

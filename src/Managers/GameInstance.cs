@@ -92,6 +92,7 @@ public class GameInstance : MonoBehaviour
         public string Host;
         public int Port;
         public int Timer;
+        public string ApiUrl;   // the scores API, urlBasic by default
         public Settings(string h, int p, int t)
         {
             Host = h;
@@ -226,11 +227,15 @@ public class GameInstance : MonoBehaviour
             currentSettings.Host = "127.0.0.1";
             currentSettings.Port = 25001;
             currentSettings.Timer = 60;
+            currentSettings.ApiUrl = urlBasic;
             SaveSettingsToJson();
         } else
         {
             LoadSettingsFromJson();
         }
+        urlAddressLogin = currentSettings.ApiUrl + "/login";
+        urlAddressSubmit = currentSettings.ApiUrl + "/submit-score";
+        urlAddressGetAllUsers = currentSettings.ApiUrl + "/all-users";
 
         
     }

@@ -40,6 +40,7 @@ public class GameplayManager : MonoBehaviour
     
     void Start()
     {
+        GameInstance.instance.currentState = GameState.GameInProgressPage;
         msgTemp = null;
         timer = timerLimit;
     }

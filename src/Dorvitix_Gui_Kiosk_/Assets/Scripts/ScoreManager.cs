@@ -35,6 +35,7 @@ public class ScoreManager : MonoBehaviour
     }
     private void Start()
     {
+        GameInstance.instance.currentState = GameState.ScorePage;
         scoreText.text = GameInstance.instance.score.ToString();
         insideNameText.text = GameInstance.instance.playerName;
         insideScoreText.text = GameInstance.instance.score.ToString();
