@@ -28,6 +28,7 @@ public static class Scenes
                 ScoreManager score = Add<ScoreManager>("ScoreManager");
                 Set(score, "scoreText", Text("Score"));
                 Set(score, "highestScoreText", Child("HighestScore", null));
+                GameObject.Find("HighestScore").SetActive(false);
                 Set(score, "insideNameText", Text("PlayerName"));
                 Set(score, "insideScoreText", Text("PlayerScore"));
                 break;

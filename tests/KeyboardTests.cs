@@ -16,10 +16,8 @@ public class KeyboardTests
     public void KeysWriteIntoTheFocusedFieldThroughTheFiltersAndLayouts()
     {
         using Kiosk kiosk = new Kiosk();
-        Kiosk.Start();
-        kiosk.Link();
-        Program.Tap("IdleManager ToRegistration");
-        Kiosk.Until(() => Engine.Scene == 1 && GameObject.Find("ArabicButton") != null);
+        kiosk.OpenRegistration();
+        Assert.NotNull(GameObject.Find("ArabicButton"));
         TMP_InputField email = Kiosk.Find<TMP_InputField>("Email");
         Program.Tap("Keyboard SetInputField Email");
         Keys("a", "@");

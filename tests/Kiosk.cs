@@ -53,9 +53,20 @@ public sealed class Kiosk : IDisposable
         Until(() => GameInstance.instance.isClientOneThere && GameInstance.instance.isClientTwoThere);
     }
 
+    // Started, linked, and on the registration page once its Start has run
+    public void OpenRegistration()
+    {
+        Start();
+        Link();
+        Program.Tap("IdleManager ToRegistration");
+        Until(() => Engine.Scene == 1);
+        Engine.Frame();
+    }
+
     public static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
 
-    public static string Text(string name) => Find<TextMeshProUGUI>(name).text;
+    // The text of an active object, null when none is shown
+    public static string Text(string name) => GameObject.Find(name)?.GetComponent<TextMeshProUGUI>().text;
 
     // A score recorded at the stand-in as the kiosk submits it
     public void Submit(int player, int score)
