@@ -23,10 +23,6 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public override bool Equals(object other) => other is Object o && this == o;
-
-        public override int GetHashCode() => base.GetHashCode();
-
         public static void Destroy(Object target)
         {
             target.destroyed = true;
