@@ -27,8 +27,9 @@ public static class Scenes
             case 3:
                 ScoreManager score = Add<ScoreManager>("ScoreManager");
                 Set(score, "scoreText", Text("Score"));
-                Set(score, "highestScoreText", Child("HighestScore", null));
-                GameObject.Find("HighestScore").SetActive(false);
+                GameObject banner = Child("HighestScore", null);
+                banner.SetActive(false);
+                Set(score, "highestScoreText", banner);
                 Set(score, "insideNameText", Text("PlayerName"));
                 Set(score, "insideScoreText", Text("PlayerScore"));
                 break;

@@ -89,9 +89,13 @@ public sealed class ScoresServer : IDisposable
             return (200, new { status = "success", code = 200, users = board.Select(s => new { Name = accounts.First(a => a[3] == s.Key)[2], Score = s.Value }) });
         }
         string[] user = accounts.FirstOrDefault(a => "Bearer " + a[3] == authorization);
-        if (user == null || !int.TryParse(form["score"], out int score))
+        if (user == null)
         {
-            return user == null ? Refusal(401, "Unknown user") : Refusal(400, "The score must be a number");
+            return Refusal(401, "Unknown user");
+        }
+        if (!int.TryParse(form["score"], out int score))
+        {
+            return Refusal(400, "The score must be a number");
         }
         board[user[3]] = board.TryGetValue(user[3], out int best) && best > score ? best : score;
         return (200, new { status = "success", code = 200 });

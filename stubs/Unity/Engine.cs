@@ -37,8 +37,9 @@ namespace UnityEngine
 
         public static void Frame()
         {
-            Time.deltaTime = Now - lastFrame;
-            lastFrame = Now;
+            float now = Now;
+            Time.deltaTime = now - lastFrame;
+            lastFrame = now;
             Call("Awake", 0);
             Call("Start", 1);
             Call("Update", 2);
