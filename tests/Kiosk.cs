@@ -105,8 +105,8 @@ public sealed class Robot
     readonly StreamReader reader;
     Task<string> next;
 
-    // Connects once the kiosk listens, and sends its first line
-    public Robot(int port, string firstLine)
+    // Connects once the kiosk listens, and sends its first line, a moment later when delayed
+    public Robot(int port, string firstLine, int delay = 0)
     {
         Kiosk.Until(() =>
         {
@@ -120,7 +120,8 @@ public sealed class Robot
             return client != null;
         });
         reader = new StreamReader(client.GetStream());
-        new StreamWriter(client.GetStream()) { AutoFlush = true }.WriteLine(firstLine);
+        StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
+        Task.Delay(delay).ContinueWith(_ => writer.WriteLine(firstLine), TaskContinuationOptions.ExecuteSynchronously);
     }
 
     // Reads lines, running frames meanwhile, until this one comes

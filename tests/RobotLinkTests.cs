@@ -16,7 +16,7 @@ public class RobotLinkTests
         Assert.Equal(0, Engine.Scene);
         Assert.Equal("The robot isn't connected to this machine", Kiosk.Text("StartText"));
 
-        kiosk.second = new Robot(kiosk.Port, "G");
+        kiosk.second = new Robot(kiosk.Port, "G", 300);
         Assert.True(kiosk.first.Receives("Welcome to server"));
         Assert.True(kiosk.second.Receives("Welcome to server"));
         Assert.Equal(1, GameInstance.instance.whichIsGoalKeeper);

@@ -97,5 +97,11 @@ public class ScoresTests
         Assert.Equal("Name,Score,Time", lines[0]);
         Assert.Matches(@"^Player 2,1,\d+:\d+$", lines[1]);
         Kiosk.Until(() => Kiosk.Text("Name1") == "Player 2" && Kiosk.Text("Score1") == "1");
+
+        // A refused score still goes back to the idle page
+        GameInstance.instance.userID = "unknown";
+        SceneManager.LoadScene(3);
+        Kiosk.Until(() => Engine.Scene == 3);
+        Kiosk.Until(() => Engine.Scene == 0, 8);
     }
 }

@@ -287,6 +287,7 @@ public class GameInstance : MonoBehaviour
                     theFirstStream = theFirstClient.GetStream();
                     theFirstReader = new StreamReader(theFirstStream);
                     theFirstWriter = new StreamWriter(theFirstStream);
+                    SpinWait.SpinUntil(() => theFirstStream.DataAvailable, 1000);   //the role line may come a moment after connecting
                 } else if (theSecondClient == null)
                 {
                     theSecondClient = myServer.AcceptTcpClient();
@@ -296,6 +297,7 @@ public class GameInstance : MonoBehaviour
                     theSecondStream = theSecondClient.GetStream();
                     theSecondReader = new StreamReader(theSecondStream);
                     theSecondWriter = new StreamWriter(theSecondStream);
+                    SpinWait.SpinUntil(() => theSecondStream.DataAvailable, 1000);   //the role line may come a moment after connecting
                 }
 
                 try

@@ -76,6 +76,7 @@ public class ScoreManager : MonoBehaviour
             {
                 print("failed to submit the score to the server");
                 print("restarting the game");
+                StartCoroutine(RestartGame());
                 return;
             }
         }));
