@@ -18,6 +18,12 @@ public class SettingsTests
         Assert.Equal(60, (int)written["Timer"]);
         Assert.Equal("https://admin.scores.example/system-admin/api/public", (string)written["ApiUrl"]);
 
+        // A settings file from before the ApiUrl setting keeps the scores API
+        File.WriteAllText(Kiosk.SettingsPath, "{\"Host\":\"127.0.0.1\",\"Port\":25001,\"Timer\":60}");
+        Kiosk.Start();
+        Engine.Quit();
+        Assert.Equal((string)written["ApiUrl"], GameInstance.instance.currentSettings.ApiUrl);
+
         using (Kiosk kiosk = new Kiosk(timer: 7))
         {
             Kiosk.Start();

@@ -233,6 +233,7 @@ public class GameInstance : MonoBehaviour
         {
             LoadSettingsFromJson();
         }
+        if (String.IsNullOrEmpty(currentSettings.ApiUrl)) currentSettings.ApiUrl = urlBasic;    // a settings file written before ApiUrl
         urlAddressLogin = currentSettings.ApiUrl + "/login";
         urlAddressSubmit = currentSettings.ApiUrl + "/submit-score";
         urlAddressGetAllUsers = currentSettings.ApiUrl + "/all-users";
