@@ -222,8 +222,7 @@ public class GameInstance : MonoBehaviour
         filename = Application.dataPath + "/../RoboKeeper_Report_" + date + ".csv";
         if (!File.Exists(settingsPath))
         {
-            FileStream fs = File.Create(settingsPath);
-            fs.Dispose();
+            File.Create(settingsPath).Dispose();
             currentSettings.Host = "127.0.0.1";
             currentSettings.Port = 25001;
             currentSettings.Timer = 60;
@@ -583,9 +582,7 @@ public class GameInstance : MonoBehaviour
             MonoBehaviour.print(www.downloadHandler.text.Length);
             MonoBehaviour.print("logged in successfully");
 
-            LoginData myData = new LoginData();
-
-            myData = JsonUtility.FromJson<LoginData>(www.downloadHandler.text);
+            LoginData myData = JsonUtility.FromJson<LoginData>(www.downloadHandler.text);
 
             playerName = myData.name;
             MonoBehaviour.print("the logged in player name is: " + playerName);
@@ -597,7 +594,7 @@ public class GameInstance : MonoBehaviour
         else
         {
             MonoBehaviour.print(www.error);
-            ErrorData errorResult = new ErrorData();
+            ErrorData errorResult;
             if (www.downloadHandler.text != "")
             {
                 errorResult = JsonUtility.FromJson<ErrorData>(www.downloadHandler.text);
@@ -675,8 +672,7 @@ public class GameInstance : MonoBehaviour
             MonoBehaviour.print("got all the data successfully");
 
 
-            AllUsersData allUsersData = new AllUsersData();
-            allUsersData = JsonUtility.FromJson<AllUsersData>(www.downloadHandler.text);
+            AllUsersData allUsersData = JsonUtility.FromJson<AllUsersData>(www.downloadHandler.text);
             liveUserData = allUsersData.users;
             MonoBehaviour.print("read and stored " + liveUserData.Count + " users");
             callback();
