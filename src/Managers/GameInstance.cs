@@ -175,7 +175,7 @@ public class GameInstance : MonoBehaviour
             instance = this;
             DontDestroyOnLoad(gameObject);          //disable that when game goes to the web
             Initialize();
-            StartCoroutine(CheckInternetConnectivity());
+            StartCoroutine(CheckRobotConnectivity());
         }
     }
 
@@ -687,7 +687,7 @@ public class GameInstance : MonoBehaviour
         yield return null;
 
     }
-    public IEnumerator CheckInternetConnectivity()
+    public IEnumerator CheckRobotConnectivity()
     {
         while (true)
         {
