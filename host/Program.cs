@@ -23,7 +23,7 @@ public static class Program
         Engine.Load(0);
         while (!taps.IsCompleted)
         {
-            while (taps.TryTake(out string tap))
+            if (taps.TryTake(out string tap))   // one tap a frame, as a finger taps: a layout just shown starts its keys first
             {
                 Tap(tap);
             }
